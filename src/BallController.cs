@@ -882,6 +882,7 @@ public class BallController : MonoBehaviour
     {
         BurstParticles(merged, 15);
         ShowScoreItem(merged.transform.position + Vector3.up * merged.transform.localScale.y * 0.5f, 1, 1.1f);
+        UpdateScore(1);
         ShakeCamera(false);
 
         if (IsSoundsEnabled())
@@ -1053,6 +1054,7 @@ public class BallController : MonoBehaviour
         {
             int add = !started ? 1 : 5;
             ShowScoreItem(ball2Delete.transform.position + Vector3.up * ball2Delete.transform.localScale.y * 0.5f, add, 1.2f);
+            UpdateScore(add);
 
             ShowRing(ball2Delete.transform.position, 1.5f);
 
@@ -1495,7 +1497,7 @@ public class BallController : MonoBehaviour
                 LeanTween.value(1f, 0f, 0.2f).setDelay(0.7f).setOnUpdate(value =>
                 {
                     ballsOver.GetComponent<CanvasGroup>().alpha = value;
-                });
+                }).setOnComplete(ShowFinishBoard);
             });
         }
     }
@@ -2144,13 +2146,13 @@ public class BallController : MonoBehaviour
 
             case 7:
                 goalText.text = "Pot " + remainingSpecificBallsToPot + " Green balls";
-                if (specificBallPotted >= 5)
+                if (specificBallPotted >= 7)
                     levelCompletePanel.SetActive(true);
                 break;
 
             case 8:
                 goalText.text = "Pot " + remainingSpecificBallsToPot + " Purple balls and " + remainingBallsToPot + " any other balls";
-                if (specificBallPotted >= 5 && ballsPotted >= 3)
+                if (specificBallPotted >= 2 && ballsPotted >= 3)
                     levelCompletePanel.SetActive(true);
                 break;
 
@@ -2204,7 +2206,7 @@ public class BallController : MonoBehaviour
 
             case 17:
                 goalText.text = "Pot " + remainingSpecificBallsToPot + " Green";
-                if (specificBallPotted >= 5)
+                if (specificBallPotted >= 3)
                     levelCompletePanel.SetActive(true);
                 break;
 

@@ -1,0 +1,150 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static Game;
+
+/// <summary>
+/// One test a job of shared/jobs.md, played through the example's scene and commands.
+/// </summary>
+public class JobTests
+{
+    [Fact]
+    public void Start_OpensOnPregameWithPulsingPlayButtonSoundsAndBanner()
+    {
+        var output = Output(() => Begin());
+        var button = Scene0.Named["playButton2Scale"].transform;
+        var scale = button.localScale.x;
+        Run("wait 0.2");
+
+        Assert.Contains("Banner ad banner shows", output);
+        Assert.True(Up("pregameScreen"));
+        Assert.False(Up("ingameScreen"));
+        Assert.True(button.localScale.x > scale);
+        Assert.True(Up("soundsOnButton") && Up("soundsOnText"));
+        Assert.False(Up("soundsOffButton") || Up("soundsOffText"));
+    }
+
+    [Fact]
+    public void PlayLevel_SetsGoalPoolTableBallsPathTextureTutorialAndInterstitial()
+    {
+        Begin();
+        Run("click LevelSelectionPanel");
+        Assert.True(Up("levelSelectionPanel"));
+
+        var output = Output(() => Run("click OnPlay 1", "wait 0.3"));
+        Assert.Contains("Interstitial ad interstitial shows", output);
+        Assert.False(Up("levelSelectionPanel") || Up("pregameScreen"));
+        Assert.Equal("Pot 5 balls", Text("goalText"));
+        Assert.Equal("10x", Text("ballsCounter"));
+        Assert.True(Up("Tutorial"));
+        Assert.Contains(Controller.presets, preset => preset.tableColor.Equals(Controller.table[0].GetComponent<Renderer>().sharedMaterial.GetColor("_Color")));
+        var texture = Settings.Instance.items[0].texture;
+        Assert.All(Controller.materials, material => Assert.Same(texture, material.GetTexture("_MainTex")));
+
+        Run("wait 1.7");
+        Assert.Equal(Controller.startBallsCount, Balls.Count);
+        Assert.True(Balls.TrueForAll(ball => Array.Exists(Controller.startPoints, point => Vector3.Distance(point.position, ball.transform.position) < 0.01f)));
+        Assert.True(Balls.TrueForAll(ball => Math.Abs(ball.transform.localScale.x - 0.5f) < 0.01f));
+        Assert.True(Vector3.Distance(Controller.point.position, Cue.transform.position) < 0.01f);
+    }
+
+    [Fact]
+    public void AimAndShoot_ArrowShowsBallLeavesAtAimedAngleAndNextBallComes()
+    {
+        Play(1);
+        var cue = Cue;
+        Hold(true);
+        Assert.True(Controller.arrow.activeSelf);
+
+        // A drag to the left by an eighth of the width aims 42.5 degrees to the right.
+        Hold(true, -0.125f);
+        Hold(false, -0.125f);
+
+        var velocity = cue.GetComponent<Rigidbody>().velocity;
+        Assert.False(Controller.arrow.activeSelf);
+        Assert.Equal(42.5, Math.Atan2(velocity.x, velocity.z) * 180 / Math.PI, 1);
+        Assert.Equal("9x", Text("ballsCounter"));
+        Run("wait 1");
+        Assert.NotSame(cue, Cue);
+        Assert.True(Vector3.Distance(Controller.point.position, Cue.transform.position) < 0.01f);
+    }
+
+    [Fact]
+    public void Merge_SameMaterialBallsExplodeIntoTwoLivePiecesAndScoreFive()
+    {
+        Play(1, 4);
+        var material = Cue.GetComponent<Ball>().sharedMaterial;
+        var target = Nearest(ball => ball.sharedMaterial == material);
+        var sameBefore = Balls.FindAll(ball => ball.GetComponent<Ball>().sharedMaterial == material).Count;
+        ShootAt(target.transform.position);
+        Run("wait 1.2");
+
+        Assert.True(target == null);
+        Assert.Equal("5", Text("currentScore"));
+        Assert.Equal("BEST 5", Text("bestScore"));
+        // The cue ball and the one it hit go, and two live pieces of their material come.
+        Assert.Equal(sameBefore + 1, Balls.FindAll(ball => ball != null && ball.GetComponent<Ball>().sharedMaterial == material).Count);
+    }
+
+    [Fact]
+    public void DifferentColours_BounceWithoutMergingAndSoundOnAHardHit()
+    {
+        Play(1, 4);
+        var material = Cue.GetComponent<Ball>().sharedMaterial;
+        var target = Nearest(ball => ball.sharedMaterial != material);
+        var start = target.transform.position;
+        ShootAt(start);
+        Run("wait 1");
+
+        Assert.True(target != null);
+        Assert.True(Vector3.Distance(start, target.transform.position) > 0.3f);
+        Assert.Equal("0", Text("currentScore"));
+        Assert.Equal(Controller.mergeSound, Controller.GetComponent<AudioSource>().clip);
+        Assert.Equal(0.7f, Controller.GetComponent<AudioSource>().pitch);
+    }
+
+    [Fact]
+    public void GrayBall_LeavesFasterTurnsTheBallItHitsGrayAndBothGo()
+    {
+        Play(1, 3);
+        Assert.True(ShootUntil(ball => ball.sharedMaterial == Controller.grayMaterial));
+        var gray = Cue;
+        var target = Nearest(ball => ball.sharedMaterial != Controller.grayMaterial);
+
+        Hold(true);
+        Assert.True(Controller.failBackground.activeSelf);
+        Assert.Equal(Controller.arrowFailColor.r, Controller.arrow.GetComponent<Image>().color.r);
+        var widths = (float)(-AngleTo(target.transform.position) * 0.25 / 85);
+        Hold(true, widths);
+        Hold(false, widths);
+        Assert.Equal(Controller.strength * 1.2f, gray.GetComponent<Rigidbody>().velocity.magnitude, 2);
+
+        Run("wait 1.2");
+        Assert.True(gray == null);
+        Assert.True(target == null);
+        Assert.Equal("0", Text("currentScore"));
+    }
+
+    [Fact]
+    public void Gem_GrowsAfterFiveToSevenShotsAndAFastColouredShotCollectsIt()
+    {
+        Play(1, 2);
+        int shots = 0;
+        while (UnityEngine.Object.FindObjectOfType<Gem>() == null && shots < 8)
+        {
+            Run(Shot(-60), "wait 2");
+            shots++;
+        }
+        var gem = UnityEngine.Object.FindObjectOfType<Gem>();
+        Assert.InRange(shots, 5, 7);
+        Assert.True(ShootUntil(ball => ball.sharedMaterial != Controller.grayMaterial));
+        var count = Text("ballsCounter");
+
+        ShootAt(gem.transform.position);
+        Run("wait 1");
+        Assert.True(gem == null);
+        Assert.Equal("1", Text("gemsCounter"));
+        Assert.Equal(count, Text("ballsCounter"));
+    }
+}
