@@ -56,7 +56,8 @@ public static class Player
     }
 
     /// <summary>
-    /// Presses the button wired to BallController's public method of that name, then runs a frame.
+    /// Presses the button wired to BallController's public method of that name, then runs two
+    /// frames: a scene reload that the button asks for starts in the second.
     /// </summary>
     static void Click(string name, int argument)
     {
@@ -74,6 +75,7 @@ public static class Player
         {
             Console.WriteLine(ex.InnerException);
         }
+        Host.Frame(FrameTime);
         Host.Frame(FrameTime);
     }
 

@@ -147,4 +147,189 @@ public class JobTests
         Assert.Equal("1", Text("gemsCounter"));
         Assert.Equal(count, Text("ballsCounter"));
     }
+
+    [Fact]
+    public void BuyBall_TakesGemsAndAddsABallAtMostMaxAdditionalBallsTimes()
+    {
+        Play(1);
+        Run("click OnMoreBallsPressed");
+        Assert.Equal("10x", Text("ballsCounter"));
+
+        PlayerPrefs.SetInt("gems", 7);
+        for (int i = 0; i < 6; i++)
+            Run("click OnMoreBallsPressed");
+        Assert.Equal("15x", Text("ballsCounter"));
+        Assert.Equal("2", Text("gemsCounter"));
+    }
+
+    [Fact]
+    public void FewBalls_WarningShowsUnderFiveAndFadesAtFive()
+    {
+        Play(1);
+        for (int i = 0; i < 6; i++)
+            Run(Shot(-60), "wait 1");
+        Assert.Equal("4x", Text("ballsCounter"));
+        Assert.Equal("4 balls left", Text("warningImages"));
+        Assert.True(Alpha("warningCounter") > 0.99f);
+
+        PlayerPrefs.SetInt("gems", 1);
+        Run("click OnMoreBallsPressed", "wait 0.5");
+        Assert.Equal("5x", Text("ballsCounter"));
+        Assert.True(Alpha("warningCounter") < 0.01f);
+    }
+
+    [Fact]
+    public void RoundEnd_BallsOverThenTheBallsExplodeAndTheFinishScreenShowsTheScore()
+    {
+        Play(1);
+        for (int i = 0; i < 15 && Text("ballsCounter") != "0x"; i++)
+            Run(Shot(-60), "wait 2");
+        Run("wait 0.5");
+        Assert.True(Up("ballsOver"));
+        Assert.False(Up("finishScreen"));
+
+        Run("wait 4");
+        Assert.True(Up("finishScreen"));
+        Assert.True(Balls.TrueForAll(ball => ball == null));
+        var score = int.Parse(Text("finishScore"));
+        Assert.True(score >= Controller.startBallsCount);
+        Assert.Equal("BEST " + score, Text("bestScore"));
+    }
+
+    [Fact]
+    public void LevelGoals_PottedBallsCountDownToLevelCompleteAndNextLevelPlays()
+    {
+        Play(1);
+        var pocket = new Vector3(3f, 0f, 0.25f);
+        for (int pots = 5; pots > 0; pots--)
+        {
+            Assert.Equal("Pot " + pots + " balls", Text("goalText"));
+            Assert.False(Up("levelCompletePanel"));
+            ShootAt(pocket);
+            Run("wait 2");
+        }
+        Assert.Equal("Pot 0 balls", Text("goalText"));
+        Assert.True(Up("levelCompletePanel"));
+
+        Run("click NextLevel", "wait 0.1");
+        Assert.False(Up("pregameScreen") || Up("levelCompletePanel"));
+        Assert.Equal("Pot 10 balls", Text("goalText"));
+        Assert.Equal("15x", Text("ballsCounter"));
+
+        Run("click OnPlay 11");
+        var hurdles = UnityEngine.Object.FindObjectOfType<HurdlesParent>().hurdles;
+        Assert.True(hurdles[0].activeSelf);
+        Assert.False(Array.Exists(hurdles, hurdle => hurdle != hurdles[0] && hurdle.activeSelf));
+    }
+
+    [Fact]
+    public void RestartPlaysTheSameLevelAtOnceAndMainMenuGoesToThePregameScreen()
+    {
+        Play(3);
+        Run(Shot(-60), "wait 1", "click OnRestart", "wait 0.1");
+        Assert.False(Up("pregameScreen"));
+        Assert.True(Up("ingameScreen"));
+        Assert.Equal("Pot 15 balls", Text("goalText"));
+        Assert.Equal("20x", Text("ballsCounter"));
+
+        Run("click OnMainMenu", "wait 0.1");
+        Assert.True(Up("pregameScreen"));
+        Assert.False(Up("ingameScreen"));
+    }
+
+    [Fact]
+    public void Pause_StopsAimingAndSpawningUntilPlayFromPause()
+    {
+        Play(1);
+        Run("click OnPause");
+        Assert.True(Up("pauseScreen"));
+        var cue = Cue;
+        Hold(true);
+        Assert.False(Controller.arrow.activeSelf);
+        Run("shoot 0.05");
+        Assert.Same(cue, Cue);
+        Assert.Equal("10x", Text("ballsCounter"));
+
+        Run("click OnPlayFromPause", "wait 0.2");
+        Assert.False(Up("pauseScreen"));
+        Run("shoot 0.05");
+        Assert.Equal("9x", Text("ballsCounter"));
+    }
+
+    [Fact]
+    public void Mute_FlipsTheSoundSettingShownOnTheButtonsAndKeptAcrossReloads()
+    {
+        Begin();
+        var audio = Controller.GetComponent<AudioSource>();
+        Run("click OnMute");
+        Assert.True(Up("soundsOffButton") && Up("soundsOffText"));
+        Assert.False(Up("soundsOnButton"));
+
+        Run("click OnMainMenu", "wait 0.1");
+        audio = Controller.GetComponent<AudioSource>();
+        Assert.True(Up("soundsOffButton"));
+        Run("click OnNoAds");
+        Assert.Null(audio.clip);
+
+        Run("click OnMute");
+        Assert.True(Up("soundsOnButton"));
+        Assert.Equal(Controller.buttonSound, audio.clip);
+    }
+
+    [Fact]
+    public void Shop_OpensAndClosesAndItsMarksFollowTheStoredGems()
+    {
+        Begin();
+        Run("click OnOpenShop");
+        Assert.True(Up("shop"));
+        Assert.False(Up("shopVideo") || Up("shopReward"));
+        Assert.False(Up("shopAttention"));
+
+        PlayerPrefs.SetInt("gems", 3);
+        Run("wait 0.1");
+        Assert.True(Up("shopAttention") && Up("shopButtonAttention"));
+
+        Run("click OnCloseShop");
+        Assert.False(Up("shop"));
+    }
+
+    [Fact]
+    public void Badge_SlidesInAddingUpWhileShownAndSlidesOut()
+    {
+        Play(1);
+        var badge = Controller.ballzBadge.transform;
+        Run("key T", "wait 0.3");
+        Assert.Equal(Controller.ballzBadgeStartPoint.position.y, badge.position.y, 2);
+        Assert.Equal("balls +5", Text("ballzBadge"));
+
+        Run("key T", "wait 1");
+        Assert.Equal("balls +10", Text("ballzBadge"));
+
+        Run("wait 0.8");
+        Assert.Equal(Controller.ballzBadgeEndPoint.position.y, badge.position.y, 2);
+    }
+
+    [Fact]
+    public void OtherButtons_DoWhatTheirCodeDoes()
+    {
+        Play(1);
+        var audio = Controller.GetComponent<AudioSource>();
+        Assert.Contains("OpenURL https://", Output(() => Run("click OnRateUs")));
+        foreach (var button in new[] { "OnRestorePurchases", "OnNoAds", "OnLeaderboard" })
+        {
+            audio.clip = null;
+            Run("click " + button);
+            Assert.Equal(Controller.buttonSound, audio.clip);
+        }
+
+        Run("click OnMoreGems", "click OnMoreGemsShop");
+        Assert.False(Up("finishScreenVideo") || Up("shopVideo"));
+
+        Run("click OnNoThanks", "wait 3");
+        Assert.True(Up("finishScreen"));
+
+        Scene0.Named["moreBallsScreen"].SetActive(true);
+        Run("click OnContinuePlaying", "wait 0.2");
+        Assert.False(Up("moreBallsScreen"));
+    }
 }
