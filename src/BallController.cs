@@ -882,7 +882,6 @@ public class BallController : MonoBehaviour
     {
         BurstParticles(merged, 15);
         ShowScoreItem(merged.transform.position + Vector3.up * merged.transform.localScale.y * 0.5f, 1, 1.1f);
-        UpdateScore(1);
         ShakeCamera(false);
 
         if (IsSoundsEnabled())

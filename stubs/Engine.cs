@@ -262,7 +262,7 @@ namespace UnityEngine
     /// </summary>
     public static class Host
     {
-        public const float FixedStep = 0.02f;
+        const float FixedStep = 0.02f;
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<Object> toDestroy = new List<Object>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
