@@ -260,13 +260,12 @@ public class JobTests
     public void Mute_FlipsTheSoundSettingShownOnTheButtonsAndKeptAcrossReloads()
     {
         Begin();
-        var audio = Controller.GetComponent<AudioSource>();
         Run("click OnMute");
         Assert.True(Up("soundsOffButton") && Up("soundsOffText"));
         Assert.False(Up("soundsOnButton"));
 
         Run("click OnMainMenu", "wait 0.1");
-        audio = Controller.GetComponent<AudioSource>();
+        var audio = Controller.GetComponent<AudioSource>();
         Assert.True(Up("soundsOffButton"));
         Run("click OnNoAds");
         Assert.Null(audio.clip);
