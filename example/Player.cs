@@ -113,7 +113,10 @@ public static class Player
         return string.Format(CultureInfo.InvariantCulture, "{0} ({1:0.0}, {2:0.0})", ball.GetComponent<Ball>().sharedMaterial?.name, position.x, position.z);
     }
 
-    static object Field(string name)
+    /// <summary>
+    /// A private field of the running BallController, as the inspector shows it.
+    /// </summary>
+    public static object Field(string name)
     {
         return typeof(BallController).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(BallController.Instance);
     }

@@ -354,7 +354,7 @@ namespace UnityEngine
         {
             foreach (var component in obj.components.ToArray())
             {
-                if (component is MonoBehaviour behaviour && obj.activeInHierarchy)
+                if (component is MonoBehaviour behaviour && !behaviour.awoken && obj.activeInHierarchy)
                     Send(behaviour, "Awake");
             }
             foreach (var child in obj.transform.children.ToArray())

@@ -14,7 +14,7 @@ using Xunit;
 /// </summary>
 static class Game
 {
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
 
     public static BallController Controller => BallController.Instance;
     public static GameObject Cue => Field<GameObject>("obj");
@@ -40,7 +40,7 @@ static class Game
 
     public static T Field<T>(string name)
     {
-        return (T)typeof(BallController).GetField(name, Private).GetValue(Controller);
+        return (T)Player.Field(name);
     }
 
     public static void Run(params string[] commands)
