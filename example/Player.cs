@@ -29,6 +29,21 @@ public static class Player
     public static bool Run(string line)
     {
         var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        try
+        {
+            return Command(words);
+        }
+        catch (Exception ex) when (ex is IndexOutOfRangeException || ex is FormatException || ex is OverflowException || ex is ArgumentException)
+        {
+            Console.WriteLine(Usage);
+            return true;
+        }
+    }
+
+    const string Usage = "commands: click NAME [N], shoot X, key T, wait S, quit";
+
+    static bool Command(string[] words)
+    {
         switch (words.Length == 0 ? "" : words[0])
         {
             case "":
@@ -49,7 +64,7 @@ public static class Player
             case "quit":
                 return false;
             default:
-                Console.WriteLine("commands: click NAME [N], shoot X, key T, wait S, quit");
+                Console.WriteLine(Usage);
                 break;
         }
         return true;
@@ -109,8 +124,13 @@ public static class Player
 
     static string Ball(GameObject ball)
     {
-        var position = ball.transform.position;
-        return string.Format(CultureInfo.InvariantCulture, "{0} ({1:0.0}, {2:0.0})", ball.GetComponent<Ball>().sharedMaterial?.name, position.x, position.z);
+        return ball.GetComponent<Ball>().sharedMaterial?.name + " " + At(ball);
+    }
+
+    static string At(GameObject obj)
+    {
+        var position = obj.transform.position;
+        return string.Format(CultureInfo.InvariantCulture, "({0:0.0}, {1:0.0})", position.x, position.z);
     }
 
     /// <summary>
@@ -122,14 +142,15 @@ public static class Player
     }
 
     /// <summary>
-    /// The screens that are up, the counters, the goal, and the balls on the table as (x, z).
+    /// The screens that are up, the counters, the goal, the sound setting, the shop marks, and the
+    /// balls, the gem and the hurdle on the table as (x, z).
     /// </summary>
     public static string Status()
     {
         var screens = new List<string>();
         foreach (var name in Scene0.ScreenNames)
         {
-            if (Scene0.Named[name].activeSelf)
+            if (Scene0.Named[name].activeSelf && Scene0.Named[name].GetComponent<CanvasGroup>().alpha > 0f)
                 screens.Add(name);
         }
         var lines = new List<string>
@@ -141,6 +162,9 @@ public static class Player
             lines.Add("warning: " + Text("warningImages"));
         if (Vector3.Distance(Scene0.Named["ballzBadge"].transform.position, Scene0.Named["ballzBadgeStartPoint"].transform.position) < 1f)
             lines.Add("badge: " + Text("ballzBadge"));
+        lines.Add("sound: " + (Scene0.Named["soundsOnButton"].activeSelf ? "on" : "off"));
+        if (Scene0.Named["shopAttention"].activeSelf)
+            lines.Add("shop: marks up");
 
         var table = new List<string>();
         foreach (var ball in (List<GameObject>)Field("balls"))
@@ -149,6 +173,14 @@ public static class Player
                 table.Add(Ball(ball));
         }
         lines.Add("table: " + string.Join(", ", table));
+        var gem = UnityEngine.Object.FindObjectOfType<Gem>();
+        if (gem != null)
+            lines.Add("gem: " + At(gem.gameObject));
+        foreach (var hurdle in UnityEngine.Object.FindObjectOfType<HurdlesParent>().hurdles)
+        {
+            if (hurdle.activeSelf)
+                lines.Add("hurdle: " + At(hurdle));
+        }
         foreach (var name in new[] { "obj", "readyObj" })
         {
             var ball = (GameObject)Field(name);

@@ -50,6 +50,7 @@ public static class Scene0
         bc.trailMaterial = new Material();
         bc.defaultTexture = new Texture();
         bc.strength = 9f;
+        bc.maxBallsCnt = 20;
         bc.arrowFailColor = new Color(1f, 0.2f, 0.2f, 1f);
         bc.warningColor = new Color(1f, 0.3f, 0.3f, 1f);
         bc.buttonSound = new AudioClip { name = "button" };

@@ -2,14 +2,17 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A table pocket on a trigger collider: a ball that enters it is potted and removed.
+/// A table pocket on a trigger collider: a ball of the table that enters it is potted and removed.
 /// </summary>
 public class Pocket : MonoBehaviour
 {
     void OnTriggerEnter(Collider other)
     {
+        // Explosion debris carries its own copy of a material and passes over; the balls of the
+        // table carry the controller's colours or its gray.
         var ball = other.GetComponent<Ball>();
-        if (ball == null)
+        var controller = BallController.Instance;
+        if (ball == null || (Array.IndexOf(controller.materials, ball.sharedMaterial) < 0 && ball.sharedMaterial != controller.grayMaterial))
             return;
 
         // The gray material, or any other that names no colour, counts as None.

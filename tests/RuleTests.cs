@@ -55,6 +55,14 @@ public class RuleTests
         Run("wait 2");
         Assert.NotEqual(counter, Text("ballsCounter"));
         Assert.Equal("Pot 4 Yellow balls", Text("goalText"));
+
+        // The debris of an explosion beside the pocket passes over it.
+        var potted = Field<int>("ballsPotted");
+        var gray = UnityEngine.Object.Instantiate(Controller.ball, pocket - new Vector3(1f, 0f, 0f), Quaternion.identity).GetComponent<Ball>();
+        gray.sharedMaterial = Controller.grayMaterial;
+        Controller.RemoveBall(gray, false);
+        Run("wait 2");
+        Assert.Equal(potted, Field<int>("ballsPotted"));
     }
 
     [Fact]
