@@ -222,6 +222,9 @@ public class Ball : MonoBehaviour
                         {
                             try
                             {
+                                // A bursting ball is no longer merged into others, which would
+                                // destroy it before its flash removes it.
+                                canCollide = false;
                                 LeanTween.cancel(gameObject);
                                 BallController.Instance.OnPreExplode(this);
                                 CancelPulsing();

@@ -915,9 +915,6 @@ public class BallController : MonoBehaviour
             updateScoreTweenId = LeanTween.scale(ingameScore.gameObject, localScale * 1.15f, 0.4f).setEase(LeanTweenType.punch).setOnComplete(() =>
             {
                 ingameScore.gameObject.transform.localScale = localScale;
-            })
-            .setOnComplete(() =>
-            {
                 updateScoreTweenId = -1;
             })
             .uniqueId;

@@ -85,6 +85,17 @@ public class JobTests
         Assert.Equal("BEST 5", Text("bestScore"));
         // The cue ball and the one it hit go, and two live pieces of their material come.
         Assert.Equal(sameBefore + 1, Balls.FindAll(ball => ball != null && ball.GetComponent<Ball>().sharedMaterial == material).Count);
+
+        // A ball of that material just past the target meets the cue ball while it bursts; the
+        // burst still ends with no error.
+        Play(1, 4);
+        material = Cue.GetComponent<Ball>().sharedMaterial;
+        target = Nearest(ball => ball.sharedMaterial == material);
+        var past = target.transform.position + (target.transform.position - Cue.transform.position).normalized * 0.6f;
+        var third = UnityEngine.Object.Instantiate(Controller.ball, past, Quaternion.identity);
+        third.GetComponentInChildren<Renderer>().sharedMaterial = material;
+        ShootAt(target.transform.position);
+        Assert.DoesNotContain("Exception", Output(() => Run("wait 1.2")));
     }
 
     [Fact]

@@ -63,6 +63,21 @@ public class RuleTests
         Controller.RemoveBall(gray, false);
         Run("wait 2");
         Assert.Equal(potted, Field<int>("ballsPotted"));
+
+        // Two yellow balls that merge on their way into the pocket burst with no error.
+        var still = UnityEngine.Object.Instantiate(Controller.ball, pocket - new Vector3(1f, 0f, 0f), Quaternion.identity);
+        var moving = UnityEngine.Object.Instantiate(Controller.ball, pocket - new Vector3(1.6f, 0f, 0f), Quaternion.identity);
+        still.GetComponentInChildren<Renderer>().sharedMaterial = yellow;
+        moving.GetComponentInChildren<Renderer>().sharedMaterial = yellow;
+        moving.GetComponent<Rigidbody>().velocity = new Vector3(6f, 0f, 0f);
+        Assert.DoesNotContain("Exception", Output(() => Run("wait 1")));
+
+        // A ball that a gray ball turns to stone on its way in is removed with no error.
+        var stoned = UnityEngine.Object.Instantiate(Controller.ball, pocket - new Vector3(1.6f, 0f, 0f), Quaternion.identity);
+        stoned.GetComponent<Ball>().sharedMaterial = yellow;
+        stoned.GetComponent<Rigidbody>().velocity = new Vector3(6f, 0f, 0f);
+        Controller.FailedBall(stoned.GetComponent<Ball>());
+        Assert.DoesNotContain("Exception", Output(() => Run("wait 1")));
     }
 
     [Fact]
