@@ -21,7 +21,7 @@ public class Pocket : MonoBehaviour
         if (!Enum.TryParse(ball.sharedMaterial.name, out type))
             type = ballType.None;
 
-        BallController.Instance.BallPot(type);
+        controller.BallPot(type);
         Destroy(ball.gameObject);
     }
 }
