@@ -22,7 +22,7 @@ public class Ball : MonoBehaviour
     bool special;
     public Color color => sharedMaterial.GetColor("_Color");
     public Vector3 defaultPosition;
-    int colorRoateTween = -1;
+    int colorRotateTween = -1;
     int pulseTweenId = -1;
 
     private void Start()
@@ -63,7 +63,7 @@ public class Ball : MonoBehaviour
 
         // Each 0.1 s blend chains the next from its completion, so colours cycle until the tween
         // is cancelled in OnDestroy; body and rim pick targets independently.
-        colorRoateTween = LeanTween.value(0f, 1f, 0.1f).setOnUpdate((float value) =>
+        colorRotateTween = LeanTween.value(0f, 1f, 0.1f).setOnUpdate((float value) =>
         {
             if (gameObject != null)
             {
@@ -130,7 +130,7 @@ public class Ball : MonoBehaviour
         }
     }
 
-    void PunchScale()
+    void StartPulsing()
     {
         // Ping-pong loops run until CancelPulsing, darkening the rim up to 40% toward black.
         pulseTweenId = LeanTween.value(0, 0.4f, 0.1f).setLoopPingPong().setOnUpdate((float value) =>
@@ -148,7 +148,7 @@ public class Ball : MonoBehaviour
     private void OnDestroy()
     {
         CancelPulsing();
-        LeanTween.cancel(colorRoateTween);
+        LeanTween.cancel(colorRotateTween);
     }
 
     public void RestoreVelocity()
@@ -266,19 +266,19 @@ public class Ball : MonoBehaviour
                                 LeanTween.scale(gameObject, new Vector3(scale, scale, scale), 0.1f);
                                 if (size == 4)
                                 {
-                                    PunchScale();
+                                    StartPulsing();
                                 }
                             });
 
-                            GameObject gmGameObject = collision.collider.gameObject;
+                            GameObject absorbedObject = collision.collider.gameObject;
                             Vector3 from = collision.collider.transform.position;
                             LeanTween.value(0, 1, 0.05f).setOnUpdate((float value) =>
                             {
-                                if (this != null && gmGameObject != null)
-                                    gmGameObject.transform.position = Vector3.Lerp(from, transform.position, value);
+                                if (this != null && absorbedObject != null)
+                                    absorbedObject.transform.position = Vector3.Lerp(from, transform.position, value);
                             }).setOnComplete(() =>
                             {
-                                Destroy(gmGameObject);
+                                Destroy(absorbedObject);
                             });
                         }
 
