@@ -209,7 +209,7 @@ public class Ball : MonoBehaviour
                         collision.collider.enabled = false;
                         // The survivor keeps the faster of the two pre-collision velocities, so a
                         // merge never stalls a ball that was moving.
-                        GetComponent<Rigidbody>().velocity = GetComponent<Ball>().lastVelocity.magnitude > collision.collider.GetComponent<Ball>().lastVelocity.magnitude ? GetComponent<Ball>().lastVelocity : collision.collider.GetComponent<Ball>().lastVelocity;
+                        GetComponent<Rigidbody>().velocity = lastVelocity.magnitude > collision.collider.GetComponent<Ball>().lastVelocity.magnitude ? lastVelocity : collision.collider.GetComponent<Ball>().lastVelocity;
                         size += collision.collider.GetComponent<Ball>().size;
                         // Growth is sub-linear: with initialScale 1 and size 2, scale is 0.8 *
                         // 2^0.65, about 1.25.

@@ -1016,12 +1016,12 @@ public class BallController : MonoBehaviour
             randomBall.GetComponent<Ball>().SetSize(ball2Delete.previousSize);
 
             if (respawn)
-                randomBall.GetComponentInChildren<Renderer>().sharedMaterial = ball2Delete.GetComponent<Ball>().sharedMaterial;
+                randomBall.GetComponentInChildren<Renderer>().sharedMaterial = ball2Delete.sharedMaterial;
             else
             {
                 // Assigning .material gives the renderer its own material instance, so the texture
                 // change below affects only this piece and not the shared asset.
-                randomBall.GetComponentInChildren<Renderer>().material = ball2Delete.GetComponent<Ball>().sharedMaterial;
+                randomBall.GetComponentInChildren<Renderer>().material = ball2Delete.sharedMaterial;
                 randomBall.GetComponentInChildren<Renderer>().material.SetTexture("_MainTex", defaultTexture);
             }
 
