@@ -165,7 +165,7 @@ public class BallController : MonoBehaviour
     public Text[] gemsCounter;
     public GameObject[] shopAttention;
 
-    bool tutorialRuning;
+    bool tutorialRunning;
 
     /// <summary>
     /// -1 means no tween is running. The code checks it before starting a new one.
@@ -258,7 +258,7 @@ public class BallController : MonoBehaviour
         return PlayerPrefs.GetInt("nosounds") == 0;
     }
 
-    void ToggleSounds()
+    void ShowSoundSetting()
     {
         foreach (var item in soundsOffButtons)
             item.SetActive(!IsSoundsEnabled());
@@ -277,7 +277,7 @@ public class BallController : MonoBehaviour
         // refresh and the click sound below read the new value.
         PlayerPrefs.SetInt("nosounds", IsSoundsEnabled() ? 1 : 0);
 
-        ToggleSounds();
+        ShowSoundSetting();
 
         PlayButtonSound();
     }
@@ -509,7 +509,7 @@ public class BallController : MonoBehaviour
             Settings.Restarting = false;
         }
 
-        ToggleSounds();
+        ShowSoundSetting();
 
         AdsManager.instance.bannerView.Show();
 
@@ -524,14 +524,14 @@ public class BallController : MonoBehaviour
     {
         PlayerPrefs.SetInt("tutorial", 1);
 
-        tutorialRuning = true;
+        tutorialRunning = true;
 
         Tutorial.SetActive(true);
         Tutorial.GetComponent<CanvasGroup>().alpha = 0f;
         LeanTween.value(0f, 1f, 0.2f).setOnUpdate(value =>
         {
             // This keeps the fade-in from overriding a StopTutorial that happens mid-fade.
-            if (tutorialRuning)
+            if (tutorialRunning)
             {
                 Tutorial.GetComponent<CanvasGroup>().alpha = value;
             }
@@ -543,7 +543,7 @@ public class BallController : MonoBehaviour
 
     void StopTutorial()
     {
-        tutorialRuning = false;
+        tutorialRunning = false;
 
         LeanTween.cancel(TutorialFinger);
         LeanTween.value(Tutorial.GetComponent<CanvasGroup>().alpha, 0f, 0.2f).setOnUpdate(value =>
@@ -773,28 +773,28 @@ public class BallController : MonoBehaviour
 
     void ShowGemItem(Vector3 pos, float scale)
     {
-        var scoreItem = Instantiate(gemItemPrefab);
-        scoreItem.transform.parent = UI.transform;
-        scoreItem.transform.position = pos;
-        scoreItem.transform.localScale = gemItemPrefab.transform.localScale * scale;
-        scoreItem.transform.rotation = Camera.main.transform.rotation;
+        var gemItem = Instantiate(gemItemPrefab);
+        gemItem.transform.parent = UI.transform;
+        gemItem.transform.position = pos;
+        gemItem.transform.localScale = gemItemPrefab.transform.localScale * scale;
+        gemItem.transform.rotation = Camera.main.transform.rotation;
 
-        LeanTween.move(scoreItem, scoreItem.transform.position + Vector3.up * 2f, 0.8f).setEase(LeanTweenType.easeOutSine);
+        LeanTween.move(gemItem, gemItem.transform.position + Vector3.up * 2f, 0.8f).setEase(LeanTweenType.easeOutSine);
         LeanTween.value(0f, 1f, 0.1f).setOnUpdate(value =>
         {
-            var color = scoreItem.GetComponent<Text>().color;
+            var color = gemItem.GetComponent<Text>().color;
             color.a = value;
-            scoreItem.GetComponent<Text>().color = color;
+            gemItem.GetComponent<Text>().color = color;
         }).setOnComplete(() =>
         {
             LeanTween.value(1f, 0f, 0.1f).setDelay(0.6f).setOnUpdate(value =>
             {
-                var color = scoreItem.GetComponent<Text>().color;
+                var color = gemItem.GetComponent<Text>().color;
                 color.a = value;
-                scoreItem.GetComponent<Text>().color = color;
+                gemItem.GetComponent<Text>().color = color;
             }).setOnComplete(() =>
             {
-                Destroy(scoreItem);
+                Destroy(gemItem);
             });
         });
     }
@@ -804,19 +804,19 @@ public class BallController : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             var randomQuat = Quaternion.Euler(UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f));
-            var randomBall = Instantiate(gemParticle, pos, randomQuat);
-            randomBall.transform.localScale = Vector3.one * scales[UnityEngine.Random.Range(0, scales.Length)] * 0.3f;
+            var particle = Instantiate(gemParticle, pos, randomQuat);
+            particle.transform.localScale = Vector3.one * scales[UnityEngine.Random.Range(0, scales.Length)] * 0.3f;
 
             var offset = UnityEngine.Random.onUnitSphere;
             offset.y = UnityEngine.Random.Range(1.5f, 2.5f);
             offset.Normalize();
-            randomBall.transform.position = pos + offset * randomBall.transform.localScale.x * 2f;
-            randomBall.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
-            randomBall.GetComponent<Rigidbody>().velocity = offset * strength * UnityEngine.Random.Range(0.2f, 0.4f);
+            particle.transform.position = pos + offset * particle.transform.localScale.x * 2f;
+            particle.GetComponent<Rigidbody>().constraints = RigidbodyConstraints.None;
+            particle.GetComponent<Rigidbody>().velocity = offset * strength * UnityEngine.Random.Range(0.2f, 0.4f);
 
-            LeanTween.scale(randomBall, Vector3.zero, 0.7f).setDelay(0).setEase(LeanTweenType.easeInOutSine).setOnComplete(() =>
+            LeanTween.scale(particle, Vector3.zero, 0.7f).setDelay(0).setEase(LeanTweenType.easeInOutSine).setOnComplete(() =>
             {
-                Destroy(randomBall);
+                Destroy(particle);
             });
         }
     }
@@ -1102,28 +1102,28 @@ public class BallController : MonoBehaviour
     {
         for (int i = 0; i < 3; i++)
         {
-            var scoreItem = Instantiate(ballsItemPrefab);
-            scoreItem.transform.parent = UI.transform;
-            scoreItem.transform.position = pos;
-            scoreItem.transform.localScale = ballsItemPrefab.transform.localScale;
-            scoreItem.transform.rotation = Camera.main.transform.rotation;
-            var c = scoreItem.GetComponent<Image>().color;
-            scoreItem.GetComponent<Image>().color = Color.Lerp(color, c, 0.5f);
+            var ballsItem = Instantiate(ballsItemPrefab);
+            ballsItem.transform.parent = UI.transform;
+            ballsItem.transform.position = pos;
+            ballsItem.transform.localScale = ballsItemPrefab.transform.localScale;
+            ballsItem.transform.rotation = Camera.main.transform.rotation;
+            var c = ballsItem.GetComponent<Image>().color;
+            ballsItem.GetComponent<Image>().color = Color.Lerp(color, c, 0.5f);
 
             var offset = UnityEngine.Random.onUnitSphere;
             offset.y = 0f;
-            LeanTween.move(scoreItem, scoreItem.transform.position + offset.normalized * UnityEngine.Random.Range(0.7f, 1.5f), 0.5f)
+            LeanTween.move(ballsItem, ballsItem.transform.position + offset.normalized * UnityEngine.Random.Range(0.7f, 1.5f), 0.5f)
                 .setEase(LeanTweenType.easeOutSine)
                 .setDelay(UnityEngine.Random.Range(0, 0.1f))
                 .setOnComplete(() =>
                 {
 
                     var duration = UnityEngine.Random.Range(0.4f, 0.5f);
-                    LeanTween.move(scoreItem, ballsCounter.transform.position, duration)
+                    LeanTween.move(ballsItem, ballsCounter.transform.position, duration)
                         .setEase(LeanTweenType.easeInSine)
                         .setOnComplete(() =>
                        {
-                           Destroy(scoreItem);
+                           Destroy(ballsItem);
 
                            LeanTween.cancel(ballsCounter.gameObject, true);
                            ballsCounter.transform.localScale = ballCounterInitScale;
@@ -1136,20 +1136,20 @@ public class BallController : MonoBehaviour
                     {
                         // A destroyed Unity object compares equal to null, so the fade skips an
                         // icon that has already arrived.
-                        if (scoreItem != null)
+                        if (ballsItem != null)
                         {
-                            var fadeColor = scoreItem.GetComponent<Image>().color;
+                            var fadeColor = ballsItem.GetComponent<Image>().color;
                             fadeColor.a = value;
-                            scoreItem.GetComponent<Image>().color = fadeColor;
+                            ballsItem.GetComponent<Image>().color = fadeColor;
                         }
                     });
                 });
 
             LeanTween.value(0f, 1f, 0.1f).setOnUpdate(value =>
             {
-                var itemColor = scoreItem.GetComponent<Image>().color;
+                var itemColor = ballsItem.GetComponent<Image>().color;
                 itemColor.a = value;
-                scoreItem.GetComponent<Image>().color = itemColor;
+                ballsItem.GetComponent<Image>().color = itemColor;
             });
         }
     }
@@ -1762,13 +1762,13 @@ public class BallController : MonoBehaviour
                     // Horizontal drag as a fraction of screen width, where a quarter of the width
                     // saturates the aim. The clamp maps it to 0..1 and Lerp maps that to -85..85
                     // degrees. For example, dragging left by 12.5% of the width gives 0.125 / 0.25
-                    // = 0.5, then speed 0.75, then 42.5 degrees. No drag aims straight along
+                    // = 0.5, then aim 0.75, then 42.5 degrees. No drag aims straight along
                     // Vector3.forward.
                     var xDistance = (startPos.x - Input.mousePosition.x) / Screen.width;
 
-                    var speed = Mathf.Clamp(xDistance / 0.25f, -1f, 1f) * 0.5f + 0.5f;
+                    var aim = Mathf.Clamp(xDistance / 0.25f, -1f, 1f) * 0.5f + 0.5f;
 
-                    var angle = Mathf.Lerp(-85, 85, speed);
+                    var angle = Mathf.Lerp(-85, 85, aim);
                     var forward = Quaternion.AngleAxis(angle, Vector3.up) * Vector3.forward;
                     spot.transform.rotation = Quaternion.AngleAxis(angle, Vector3.up) * spotInitialRotation;
                 }
@@ -1807,8 +1807,8 @@ public class BallController : MonoBehaviour
                     // Same mapping as while aiming, recomputed from the release position so the
                     // shot goes where the spot last pointed.
                     var xDistance = (startPos.x - Input.mousePosition.x) / Screen.width;
-                    var speed = Mathf.Clamp(xDistance / 0.25f, -1f, 1f) * 0.5f + 0.5f;
-                    var angle = Mathf.Lerp(-85, 85, speed);
+                    var aim = Mathf.Clamp(xDistance / 0.25f, -1f, 1f) * 0.5f + 0.5f;
+                    var angle = Mathf.Lerp(-85, 85, aim);
                     var forward = Quaternion.AngleAxis(angle, Vector3.up) * Vector3.forward;
                     obj.GetComponent<Rigidbody>().isKinematic = false;
                     obj.GetComponent<Rigidbody>().velocity = forward.normalized * strength;
