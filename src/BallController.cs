@@ -487,7 +487,7 @@ public class BallController : MonoBehaviour
 
     void Start()
     {
-        Application.targetFrameRate = 60; ;
+        Application.targetFrameRate = 60;
 
         pregameScreen.SetActive(true);
         ingameScreen.SetActive(false);
@@ -1162,7 +1162,6 @@ public class BallController : MonoBehaviour
         if (poolBalls.Count == 0)
             return;
 
-        var index = 0;
         readyObj = Instantiate(ball, spawnPoint.position, Quaternion.identity);
         // The "SpawnedBall" layer must exist, because NameToLayer returns -1 for an unknown name.
         readyObj.layer = LayerMask.NameToLayer("SpawnedBall");
@@ -1170,7 +1169,7 @@ public class BallController : MonoBehaviour
 
         // A special ball, or the last ball in the pool, is never turned gray. The flag is cleared
         // so it does not carry over to the next ball.
-        if (poolBalls[index] == allInOneMaterial)
+        if (poolBalls[0] == allInOneMaterial)
         {
             failedBall = false;
         }
@@ -1190,8 +1189,8 @@ public class BallController : MonoBehaviour
         }
         else
         {
-            readyObj.GetComponentInChildren<Renderer>().sharedMaterial = poolBalls[index];
-            if (poolBalls[index] == allInOneMaterial)
+            readyObj.GetComponentInChildren<Renderer>().sharedMaterial = poolBalls[0];
+            if (poolBalls[0] == allInOneMaterial)
             {
                 readyObj.GetComponent<Ball>().MakeItSpecial(materials);
             }
@@ -1202,7 +1201,7 @@ public class BallController : MonoBehaviour
       readyObj.GetComponent<Rigidbody>().isKinematic = true;
         readyObj.GetComponent<SphereCollider>().enabled = false;
 
-        poolBalls.RemoveAt(index);
+        poolBalls.RemoveAt(0);
 
         UpdateBallsCount();
         MoveWaypoints(UnityEngine.Random.value <= 0.5 ? waypoints : waypoints2, readyObj, 0);
@@ -1472,7 +1471,7 @@ public class BallController : MonoBehaviour
             // twice.
             started = false;
             StopWarning();
-            ballsOver.gameObject.SetActive(true);
+            ballsOver.SetActive(true);
             ballsOver.GetComponent<CanvasGroup>().alpha = 0f;
             ballsOverDim.SetActive(true);
             ballsOverDim.GetComponent<CanvasGroup>().alpha = 0f;
@@ -1538,8 +1537,7 @@ public class BallController : MonoBehaviour
             finishScreenButtons.GetComponent<CanvasGroup>().alpha = value;
         });
 
-        var delay = 0.4f;
-        LeanTween.value(0f, 1f, 0.2f).setDelay(delay).setOnStart(() =>
+        LeanTween.value(0f, 1f, 0.2f).setDelay(0.4f).setOnStart(() =>
         {
             finishScreenReplay.SetActive(true);
             finishScreenReplay.GetComponent<CanvasGroup>().alpha = 0f;
@@ -1769,7 +1767,6 @@ public class BallController : MonoBehaviour
                     var aim = Mathf.Clamp(xDistance / 0.25f, -1f, 1f) * 0.5f + 0.5f;
 
                     var angle = Mathf.Lerp(-85, 85, aim);
-                    var forward = Quaternion.AngleAxis(angle, Vector3.up) * Vector3.forward;
                     spot.transform.rotation = Quaternion.AngleAxis(angle, Vector3.up) * spotInitialRotation;
                 }
             }
