@@ -56,9 +56,14 @@ static class Game
     /// <summary>
     /// The screen widths to drag for a shot at the given angle (degrees, + toward +x).
     /// </summary>
+    public static float Widths(double angle)
+    {
+        return (float)(-angle * 0.25 / 85);
+    }
+
     public static string Shot(double angle)
     {
-        return "shoot " + (-angle * 0.25 / 85).ToString(CultureInfo.InvariantCulture);
+        return "shoot " + Widths(angle).ToString(CultureInfo.InvariantCulture);
     }
 
     public static double AngleTo(Vector3 target)

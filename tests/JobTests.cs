@@ -126,7 +126,7 @@ public class JobTests
         Hold(true);
         Assert.True(Controller.failBackground.activeSelf);
         Assert.Equal(Controller.arrowFailColor.r, Controller.arrow.GetComponent<Image>().color.r);
-        var widths = (float)(-AngleTo(target.transform.position) * 0.25 / 85);
+        var widths = Widths(AngleTo(target.transform.position));
         Hold(true, widths);
         Hold(false, widths);
         Assert.Equal(Controller.strength * 1.2f, gray.GetComponent<Rigidbody>().velocity.magnitude, 2);
