@@ -398,7 +398,7 @@ namespace UnityEngine
         {
             foreach (var behaviour in Live())
             {
-                if (behaviour.started && behaviour != null)
+                if (behaviour.started)
                     Send(behaviour, message);
             }
         }
